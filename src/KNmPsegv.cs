@@ -324,11 +324,11 @@ namespace KNmPsegvBD
             }
             catch (TimeoutException t)
             {
-                // A timeout here returns 0 with the message in p_txtError instead of throwing.
+                // A timeout here returns -1 with the message in p_txtError instead of throwing.
                 // p_data_out is then a boxed int, not an array.
                 p_data_out = 0;
                 p_txtError = t.Message;
-                return 0;
+                return -1;
             }
             catch (Exception e)
             {
@@ -555,11 +555,11 @@ namespace KNmPsegvBD
             }
             catch (TimeoutException t)
             {
-                // As with ProgramLogin, a timeout is reported through the return value and
+                // As with ProgramLogin, a timeout is reported through the return value -1 and
                 // pStError, and pDataOut becomes a boxed int rather than an array.
                 pDataOut = 0;
                 pStError = t.Message;
-                return 0;
+                return -1;
             }
             catch (Exception e)
             {
@@ -605,7 +605,8 @@ namespace KNmPsegvBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // The previous channel, if any, is replaced here without being closed.
+            // The previous channel, if any, is aborted so its connection and server session end.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmPsegvWCF>(valueA, valueB).Channel;
         }
 

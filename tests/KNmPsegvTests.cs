@@ -199,10 +199,10 @@ public class KNmPsegvTests : IDisposable
         host.Abort();
         host = Servidor.Iniciar(puerto);
         Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => clientes[0].Generic(new object[0], out salida)).Message);
-        Assert.Equal(0, clientes[1].ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
+        Assert.Equal(-1, clientes[1].ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
         Assert.Equal(0, salida);
         Assert.NotEmpty(error);
-        Assert.Equal(0, clientes[2].Procesar(new object[] { "select 1" }, out salida, out error));
+        Assert.Equal(-1, clientes[2].Procesar(new object[] { "select 1" }, out salida, out error));
         Assert.Equal(0, salida);
         Assert.NotEmpty(error);
     }
