@@ -73,11 +73,11 @@ namespace KNmPsegvBD
         private void InicializaServer()
         {
             this.Set_Appserver(g_valueA, g_valueB);
-            int I = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            int retorno = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // Reconnection only counts as done when the server answers 0. Any other code throws
             // with the server's error text, so the caller sees the login failure rather than the
             // original communication error.
-            if (I != 0) { throw new COMException(g_Txterror); }
+            if (retorno != 0) { throw new COMException(g_Txterror); }
         }
 
         #endregion
@@ -91,7 +91,7 @@ namespace KNmPsegvBD
                    com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM callers get DBNull instead of a null reference when the server returns
                 // nothing.
-                return (objeto == null) ? System.DBNull.Value : (object)objeto;
+                return (objeto == null) ? System.DBNull.Value : objeto;
             }
             catch (FaultException x)
             {
@@ -106,7 +106,7 @@ namespace KNmPsegvBD
                 this.InicializaServer();
                 object objeto =
                    com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (objeto == null) ? System.DBNull.Value : (object)objeto;
+                return (objeto == null) ? System.DBNull.Value : objeto;
             }
             catch (TimeoutException e)
             {
@@ -459,8 +459,7 @@ namespace KNmPsegvBD
             try
             {
                 object[] data = (object[])pDataIN;
-                int retorno = com.GenerarRMT(data);
-                return retorno;
+                return com.GenerarRMT(data);
             }
             catch (FaultException x)
             {
