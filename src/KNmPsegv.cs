@@ -62,8 +62,8 @@ namespace KNmPsegvBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// <summary>
         /// Rebuilds the channel from the endpoint values stored by Set_Appserver, then replays the
@@ -72,7 +72,7 @@ namespace KNmPsegvBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
             int retorno = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // Reconnection only counts as done when the server answers 0. Any other code throws
             // with the server's error text, so the caller sees the login failure rather than the
@@ -597,13 +597,14 @@ namespace KNmPsegvBD
 
 
         /// <summary>
-        /// The endpoint values are kept for InicializaServer. Each call replaces the channel, and
-        /// the service contract requires a session, so ProgramLogin must follow on the new channel.
+        /// The server's host (valueA) and port (valueB) are kept for InicializaServer. Each call
+        /// replaces the channel, and the service contract requires a session, so ProgramLogin must
+        /// follow on the new channel.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = valueA;
+            this.g_puerto = valueB;
             // The previous channel, if any, is aborted so its connection and server session end.
             if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmPsegvWCF>(valueA, valueB).Channel;
